@@ -46,9 +46,8 @@ namespace KSlGrselBD
 
         /// <summary>
         /// Builds a new channel from the stored endpoint values and logs in again with the saved
-        /// payload, and throws only when the login returns 1. A login that fails by communication
-        /// error returns 0 and does not throw, so the retry call that follows runs on an
-        /// unauthenticated channel.
+        /// payload, and throws when the login returns 1, as it does when refused or when it fails
+        /// by communication error or timeout.
         /// </summary>
         private void InicializaServer()
         {            
@@ -68,8 +67,11 @@ namespace KSlGrselBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The old channel is replaced without being closed or aborted, so only the newest
-            // channel is disposed later.
+            // The old channel is aborted before it is replaced, since after a fault Close throws.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSlGrselWCF>(valueA, valueB).Channel;
         }
 
@@ -101,9 +103,9 @@ namespace KSlGrselBD
         #region Metodos Implementados
 
         /// <summary>
-        /// Tries the call once more after reconnecting on a communication error or timeout. If the
-        /// retry fails, that exception leaves the handler and is not wrapped as a COMException
-        /// here.
+        /// Tries the call once more after reconnecting on a communication error. If the retry fails,
+        /// that exception leaves the handler and is not wrapped as a COMException here. On a
+        /// timeout it reconnects but does not repeat the update, which the server may have applied.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -146,16 +148,7 @@ namespace KSlGrselBD
             catch (System.TimeoutException TimeOut)
             {
                 InicializaServer();
-                Object TmpData;
-                TmpData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (TmpData == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return TmpData;
-                }
+                throw new COMException(TimeOut.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -368,7 +361,8 @@ namespace KSlGrselBD
         #region Metodos Propios de la Solucion
         /// <summary>
         /// Stores the payload before the call so later reconnects can repeat the login. On a
-        /// communication error or timeout it returns 0 with the error text, and does not throw.
+        /// communication error or timeout it returns 1 with the error text, as a refused login
+        /// does, and does not throw.
         /// </summary>
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError)
         {
@@ -392,13 +386,13 @@ namespace KSlGrselBD
             {
                 p_data_out = 0;
                 p_txtError = CommException.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException TimeOut)
             {
                 p_data_out = 0;
                 p_txtError = TimeOut.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -577,8 +571,9 @@ namespace KSlGrselBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting on a communication error or timeout. pDataIN is cast
-        /// again for each attempt.
+        /// Retries once after reconnecting on a communication error. pDataIN is cast again for each
+        /// attempt. On a timeout it reconnects but does not repeat the statement, which the server
+        /// may have executed.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -607,11 +602,7 @@ namespace KSlGrselBD
             catch (System.TimeoutException TimeOut)
             {
                 InicializaServer();
-                parametros = (object[])pDataIN;
-                Object[] parametrosSalida;
-                int retorno = com.EjecutarSQL(parametros, out parametrosSalida, out pStError);
-                pDataOUT = parametrosSalida;
-                return retorno;
+                throw new COMException(TimeOut.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -203,6 +203,7 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Ingresado();
+            Registrar(usuario + " " + pDataIN[0]);
             pDataOUT = new object[] { pDataIN[0], usuario, empresa };
             pStError = "";
             return 0;

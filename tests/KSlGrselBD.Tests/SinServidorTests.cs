@@ -18,7 +18,7 @@ namespace KSlGrselBD.Tests
         /// and nothing listens on it any more when ProgramLogin runs.
         /// </summary>
         [Fact]
-        public void ProgramLoginSinServidorDevuelveCeroConElError()
+        public void ProgramLoginSinServidorDevuelveUnoConElError()
         {
             TcpListener puerto = new TcpListener(IPAddress.Loopback, 0);
             puerto.Start();
@@ -28,7 +28,7 @@ namespace KSlGrselBD.Tests
             puerto.Stop();
             object salida;
             string error;
-            Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
+            Assert.Equal(1, cliente.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
             Assert.False(string.IsNullOrEmpty(error));
         }
     }

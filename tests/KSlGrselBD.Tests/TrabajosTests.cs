@@ -3,8 +3,10 @@ namespace KSlGrselBD.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
+    using System.Threading;
     using AppServer;
     using Xunit;
 
@@ -175,6 +177,7 @@ namespace KSlGrselBD.Tests
             Reiniciar(ref host, direccion);
             object salida;
             string error;
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             Assert.Equal("ana", ((object[])salida)[1]);
             Reiniciar(ref host, direccion);
@@ -182,6 +185,37 @@ namespace KSlGrselBD.Tests
             int leidos;
             Assert.Equal("1;Ana", cliente.AS_GetRecords("Reconexion", -1, out leidos, 0, null, ref parametros, ref owner));
             host.Close();
+        }
+
+        /// <summary>
+        /// Holds the lock that the server's call waits on for two seconds, past the client's
+        /// one-second timeout, so the server applies the call after the client has given up.
+        /// </summary>
+        private static Thread Retener(KSlGrsel cliente, object candado)
+        {
+            ((IContextChannel)typeof(KSlGrsel).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            ManualResetEventSlim tomado = new ManualResetEventSlim();
+            Thread retenedor = new Thread(() => { lock (candado) { tomado.Set(); Thread.Sleep(2000); } });
+            retenedor.Start();
+            tomado.Wait();
+            return retenedor;
+        }
+
+        [Fact]
+        public void AS_ApplyUpdatesYEjecutarSQLVencidosNoSeRepiten()
+        {
+            KSlGrsel cliente = Ingresar(Direccion);
+            object owner = null;
+            int errores;
+            Thread retenedor = Retener(cliente, Servidor.Proveedores);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("Vencida", "1;Ana", 0, out errores, ref owner)).Message);
+            retenedor.Join();
+            object salida;
+            string error;
+            retenedor = Retener(cliente, Servidor.Registro);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "UPDATE vencido" }, out salida, out error)).Message);
+            retenedor.Join();
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
         }
 
         [Fact]
