@@ -204,7 +204,10 @@ namespace KSlGrselBD.Tests
         [Fact]
         public void AS_ApplyUpdatesYEjecutarSQLVencidosNoSeRepiten()
         {
-            KSlGrsel cliente = Ingresar(Direccion);
+            // Its own host: under Mono, a late reply to an aborted channel can make the host lose a later connection.
+            string direccion = DireccionLibre();
+            ServiceHost host = Servidor.Abrir(direccion, Servicio);
+            KSlGrsel cliente = Ingresar(direccion);
             object owner = null;
             int errores;
             Thread retenedor = Retener(cliente, Servidor.Proveedores);
@@ -216,6 +219,7 @@ namespace KSlGrselBD.Tests
             Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "UPDATE vencido" }, out salida, out error)).Message);
             retenedor.Join();
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            host.Close();
         }
 
         [Fact]
