@@ -131,7 +131,7 @@ namespace KSlGrselBD
                 // update.
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 Object TmpData;
@@ -194,7 +194,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object TmpData;
@@ -202,7 +202,7 @@ namespace KSlGrselBD
                 Params = "";
                 return TmpData;
             }
-            catch (System.TimeoutException TimeOut)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object TmpData;
@@ -240,7 +240,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, parametros);
@@ -266,7 +266,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -291,7 +291,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -316,7 +316,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -590,7 +590,7 @@ namespace KSlGrselBD
             {
                 throw new COMException(Fault.Message);
             }
-            catch (CommunicationException CommException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 parametros = (object[])pDataIN;
