@@ -171,7 +171,7 @@ namespace KSlGrselBD
                 Params = "";
             }
             object[] parametros;
-            if (Params is object[] && !((Params is DBNull)))
+            if (Params is object[])
             {
                 parametros = (object[])Params;
             }
@@ -222,7 +222,7 @@ namespace KSlGrselBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] parametros;
-            if (!((Data is DBNull)))
+            if (!(Data is DBNull))
             {
                 parametros = (object[])Data;
             }
