@@ -524,8 +524,7 @@ namespace KSlGrselBD
             {
 
                 object[] parametros = (object[])pDataIN;
-                int retorno = com.GenerarRMT(parametros);
-                return retorno;
+                return com.GenerarRMT(parametros);
             }
             catch (FaultException Fault)
             {
